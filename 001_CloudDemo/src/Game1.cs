@@ -393,22 +393,22 @@ namespace CloudDemo
         /// </summary>
         void UCP(ref Camera cam, float secs)
         {
-            Cs[] cScene = { 
-                            new Cs(new Vector3( 800,70,-600), new Vector3(1300,0,0),0),
-                            new Cs(new Vector3(2063, 53, -1393),  new Vector3(200,50,300),15),
-                            new Cs(new Vector3(1900, 160, -1200),  new Vector3(200,50,300),21),
-                            new Cs(new Vector3(1813, 70, 726), new Vector3(0, 70, 0),41),
-                            new Cs(new Vector3(500,50,1234),new Vector3(-700,200,-2200),51),
-                            new Cs(new Vector3(50,90,0), new Vector3(-1400,50,0),62),
-                            new Cs(new Vector3(-600,70,300),new Vector3(-600,50,200),72),
-                            new Cs(new Vector3(80,50,-800),new Vector3(-500,70,500),85),
-                            new Cs(new Vector3(-200,70,-1000),new Vector3(0,40,-1000),96),
-                            new Cs(new Vector3(500,50,-1600),new Vector3(0,0,0),110),
-                            new Cs(new Vector3(800,50,-1200),new Vector3(-700,200,-2000),128),
-                            new Cs(new Vector3(2200,90,700),new Vector3(-500,0,-200),148),
-                            new Cs(new Vector3(2200,42,1000), new Vector3(-500, 500, -200),157),
-                            new Cs(new Vector3(1700,42,700),new Vector3(-500, 500, -600),164),
-                            new Cs(new Vector3(1700,41,700),new Vector3(0, 0, 0),190)
+            CameraPath[] cScene = { 
+                            new CameraPath(new Vector3( 800,70,-600), new Vector3(1300,0,0),0),
+                            new CameraPath(new Vector3(2063, 53, -1393),  new Vector3(200,50,300),15),
+                            new CameraPath(new Vector3(1900, 160, -1200),  new Vector3(200,50,300),21),
+                            new CameraPath(new Vector3(1813, 70, 726), new Vector3(0, 70, 0),41),
+                            new CameraPath(new Vector3(500,50,1234),new Vector3(-700,200,-2200),51),
+                            new CameraPath(new Vector3(50,90,0), new Vector3(-1400,50,0),62),
+                            new CameraPath(new Vector3(-600,70,300),new Vector3(-600,50,200),72),
+                            new CameraPath(new Vector3(80,50,-800),new Vector3(-500,70,500),85),
+                            new CameraPath(new Vector3(-200,70,-1000),new Vector3(0,40,-1000),96),
+                            new CameraPath(new Vector3(500,50,-1600),new Vector3(0,0,0),110),
+                            new CameraPath(new Vector3(800,50,-1200),new Vector3(-700,200,-2000),128),
+                            new CameraPath(new Vector3(2200,90,700),new Vector3(-500,0,-200),148),
+                            new CameraPath(new Vector3(2200,42,1000), new Vector3(-500, 500, -200),157),
+                            new CameraPath(new Vector3(1700,42,700),new Vector3(-500, 500, -600),164),
+                            new CameraPath(new Vector3(1700,41,700),new Vector3(0, 0, 0),190)
 
                           };
             // k is the last segment whose time range contains secs. At an exact keyframe time the
