@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using CloudDemo;
 using Microsoft.Xna.Framework;
@@ -31,28 +30,12 @@ namespace Tests
             return new GameTime(total, elapsed, total, elapsed);
         }
 
-        static string Printed(Action run)
-        {
-            TextWriter console = Console.Out;
-            StringWriter capture = new StringWriter();
-            Console.SetOut(capture);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return capture.ToString();
-        }
-
         [Fact]
         public void TheTitleShowsTheCameraOnItsPath()
         {
             Demo demo = new Demo();
 
-            string title = Printed(() => demo.InitializeAndDraw(At(18, 16)));
+            string title = Programs.Printed(() => demo.InitializeAndDraw(At(18, 16)));
 
             // Halfway (smoothstep 0.5) between the keyframes at 15 s and 21 s.
             Assert.Equal("\r18{X:1981.5 Y:106.5 Z:-1296.5}", title);
@@ -86,7 +69,7 @@ namespace Tests
             try
             {
                 Keyboard.Hold(Keys.Escape);
-                printed = Printed(() => new Game1().Run());
+                printed = Programs.Printed(() => new Game1().Run());
             }
             finally
             {

@@ -16,18 +16,25 @@ namespace Tests
         public static int Run(string program, out string printed, params string[] args)
         {
             MethodInfo main = Assembly.Load(program).EntryPoint;
+            int code = 0;
+            printed = Printed(() => code = (int)main.Invoke(null, BindingFlags.DoNotWrapExceptions, null, new object[] { args }, null));
+            return code;
+        }
+
+        public static string Printed(Action run)
+        {
             TextWriter console = Console.Out;
             StringWriter capture = new StringWriter();
             Console.SetOut(capture);
             try
             {
-                return (int)main.Invoke(null, BindingFlags.DoNotWrapExceptions, null, new object[] { args }, null);
+                run();
             }
             finally
             {
                 Console.SetOut(console);
-                printed = capture.ToString();
             }
+            return capture.ToString();
         }
 
         public static string TempFile(string text)
