@@ -48,9 +48,9 @@ namespace NullMinifier
                 line = line.Substring("uniform".Length);
                 line = line.Trim();
 
-                // The first space or tab separates the type from the name, so a uniform with no
-                // name has no split and aborts the run.
-                int split = line.IndexOfAny(new [] { ' ', '\t' });
+                // The last space or tab before the ';' separates the name from the type and any
+                // qualifier before it, so a uniform with no name has no split and aborts the run.
+                int split = line.TrimEnd(';', ' ', '\t').LastIndexOfAny(new [] { ' ', '\t' });
 
                 if (split == -1)
                 {
@@ -95,30 +95,31 @@ namespace NullMinifier
                 }
 
                 // A block comment opened on this line and closed on a later line is skipped
-                // entirely, and scanning resumes after its closing line.
+                // entirely, and scanning resumes with what follows its closing marker.
                 if (line.StartsWith("/*") && !line.Contains("*/"))
                 {
                     int j;
 
                     for (j = i + 1; j < lines.Length; ++j)
                     {
-                        line = lines[j];
+                        string next = lines[j];
 
-                        if (line.Contains("/*"))
+                        if (next.Contains("/*"))
                         {
                             j = -1;
                             break;
                         }
 
-                        if (line.EndsWith("*/"))
+                        if (next.Contains("*/"))
                         {
+                            lines[j] = next.Substring(next.IndexOf("*/") + 2);
                             break;
                         }
                     }
 
                     if (j != -1)
                     {
-                        i = j;
+                        i = j - 1;
                         continue;
                     }
                 }

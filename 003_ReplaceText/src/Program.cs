@@ -48,10 +48,10 @@ namespace ReplaceText
                     }
                     var key = kvp[0].Trim();
                     var value = kvp[1].Trim();
-                    // A key starting with an earlier key would have that earlier key replaced
+                    // A key containing an earlier key would have that earlier key replaced
                     // inside it first, so the later pair could never match; longer keys must come
                     // first, e.g. "ab" before "a".
-                    if (dict.Keys.Any(k => key.StartsWith(k)))
+                    if (dict.Keys.Any(k => key.Contains(k)))
                     {
                         throw new Exception($"Check key order around '{key}'.");
                     }

@@ -1,6 +1,7 @@
 // Stand-in for XNA 3.1's effects. It compiles nothing and draws nothing: an effect keeps its
-// source, reads its technique and pass names from it, and keeps the last value set on each
-// parameter. Only the members the demo calls.
+// source, reads its technique and pass names from it, takes only its own techniques as current,
+// and keeps the last value set on each parameter. Only the members the demo calls.
+using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -58,7 +59,24 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public Dictionary<string, EffectTechnique> Techniques { get; } = new Dictionary<string, EffectTechnique>();
 
-        public EffectTechnique CurrentTechnique { get; set; }
+        private EffectTechnique currentTechnique;
+
+        /// <summary>
+        /// Only one of this effect's own techniques can be made current; another effect's is
+        /// refused.
+        /// </summary>
+        public EffectTechnique CurrentTechnique
+        {
+            get { return currentTechnique; }
+            set
+            {
+                if (!Techniques.ContainsValue(value))
+                {
+                    throw new InvalidOperationException("The technique belongs to another effect.");
+                }
+                currentTechnique = value;
+            }
+        }
 
         public EffectParameterCollection Parameters { get; } = new EffectParameterCollection();
 
