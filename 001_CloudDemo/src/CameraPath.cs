@@ -3,8 +3,8 @@ using Microsoft.Xna.Framework;
 namespace CloudDemo
 {
     /// <summary>
-    /// One camera waypoint: where the camera sits, what it looks at, and how many seconds the leg
-    /// lasts.
+    /// One camera waypoint: where the camera sits, what it looks at, and the second of the run at
+    /// which it gets there.
     /// </summary>
     public class CameraPath
     {

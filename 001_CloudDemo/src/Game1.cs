@@ -31,7 +31,7 @@ namespace CloudDemo
         int xres = 1024;
         int yres = 768;
 
-        string shader;
+        string noiseShader;
         string displacementShader;
         string waterShader;
         string ppOne;
@@ -231,14 +231,15 @@ namespace CloudDemo
             DrawGrid(750,2);
             // The camera is moved after drawing, so the new position takes effect on the next
             // frame.
-            UCP(ref cam, (float)gameTime.TotalRealTime.TotalMilliseconds / 1000);
+            UpdateCameraPath(ref cam, (float)gameTime.TotalRealTime.TotalMilliseconds / 1000);
             base.Window.Title = (gameTime.TotalRealTime.TotalMilliseconds / 1000).ToString() + cam.vPosition.ToString();
 
             this.graphics.GraphicsDevice.SetRenderTarget(0, null);
             this.graphics.GraphicsDevice.DepthStencilBuffer=def;
-            // aPp0 must run first: it writes ppt, which aPpT then reads.
-            aPp0();
-            aPpT();
+            // ApplyPostProcessOne must run first: it writes ppt, which ApplyPostProcessTwo then
+            // reads.
+            ApplyPostProcessOne();
+            ApplyPostProcessTwo();
            
         }
 
@@ -246,7 +247,7 @@ namespace CloudDemo
         /// First post pass: it samples pp with a small 3x3 bloom, a vertical vignette tint and a
         /// bleach-bypass grade. The result goes into ppt.
         /// </summary>
-        private void aPp0()
+        private void ApplyPostProcessOne()
         {
             DepthStencilBuffer def = this.graphics.GraphicsDevice.DepthStencilBuffer;
 
@@ -267,7 +268,7 @@ namespace CloudDemo
             }
             ppO.End();
 
-            // The render target must be unset before ppt.GetTexture is read in aPpT.
+            // The render target must be unset before ppt.GetTexture is read in ApplyPostProcessTwo.
             this.graphics.GraphicsDevice.SetRenderTarget(0, null);
             this.graphics.GraphicsDevice.DepthStencilBuffer = def;
         }
@@ -276,7 +277,7 @@ namespace CloudDemo
         /// Final pass straight to the back buffer. It applies a radial blur with red/blue channel
         /// offsets, then subtracts the fade amount.
         /// </summary>
-        private void aPpT()
+        private void ApplyPostProcessTwo()
         {
 
             this.graphics.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1.0f, 0);
@@ -285,8 +286,8 @@ namespace CloudDemo
             ppT.Parameters["xTexture"].SetValue(ppt.GetTexture());
 
             // With shift = 0.001, brightness falls from 1 by 0.001 per frame, so the fade-in takes
-            // 1000 frames. After UCP flips shift to -0.001, brightness rises again and the image
-            // darkens.
+            // 1000 frames. After UpdateCameraPath flips shift to -0.001, brightness rises again and
+            // the image darkens.
             brightness -= shift;
             // The fade value is clamped at 0 so a negative brightness never lightens the image.
             ppT.Parameters["xBrightness"].SetValue(MathHelper.Max(brightness, 0));
@@ -367,7 +368,7 @@ namespace CloudDemo
         /// Builds a mono, 8-bit WAV in memory and plays it. It holds sr samples, which is one
         /// second at rate sr.
         /// </summary>
-        private void SND(float p, float ps,float o)
+        private void PlayTone(float startPhase, float phaseStep, float o)
         {
             Random random = new Random();
             
@@ -375,23 +376,23 @@ namespace CloudDemo
             int sr = 110250;
             wav = new WaveFile(1, 8, sr);
             // The byte count is channels × bytes per sample × samples: 1 × 1 × 110250 = 110250.
-            Byte[] tmp = new Byte[wav.NumChannels * (wav.BitsPerSample / 8) * sr];
-            float phase = p;
-            for(int i = 0; i < tmp.Length; i++)
+            Byte[] samples = new Byte[wav.NumChannels * (wav.BitsPerSample / 8) * sr];
+            float phase = startPhase;
+            for(int i = 0; i < samples.Length; i++)
             {
-                phase += ps;
-                tmp[i] =(byte)(256 * (Math.Sin(i)));
+                phase += phaseStep;
+                samples[i] =(byte)(256 * (Math.Sin(i)));
             } 
-            wav.SetData(tmp, sr);
-            Byte[] fHeader = wav.WriteFile();
-            PlaySound(fHeader, IntPtr.Zero, SND_MEMORY | 0x0001);
+            wav.SetData(samples, sr);
+            Byte[] wavImage = wav.WriteFile();
+            PlaySound(wavImage, IntPtr.Zero, SND_MEMORY | 0x0001);
         }
 
         /// <summary>
         /// Moves the camera along keyframes of (position, target, time in seconds). Keyframe times
         /// must be in ascending order.
         /// </summary>
-        void UCP(ref Camera cam, float secs)
+        void UpdateCameraPath(ref Camera cam, float secs)
         {
             CameraPath[] cScene = { 
                             new CameraPath(new Vector3( 800,70,-600), new Vector3(1300,0,0),0),
@@ -440,8 +441,8 @@ namespace CloudDemo
             // Fraction of the way through the segment. Example: at secs = 18 in segment 1 (15 to
             // 21), t = (18 - 15) / 6 = 0.5.
             float t = (secs - cScene[k].Time) / (cScene[k + 1].Time - cScene[k].Time);
-            cam.vPosition = ss(cScene[k].Position, cScene[k + 1].Position, t);
-            cam.vTarget = ss(cScene[k].Target, cScene[k + 1].Target, t);
+            cam.vPosition = SmoothStep(cScene[k].Position, cScene[k + 1].Position, t);
+            cam.vTarget = SmoothStep(cScene[k].Target, cScene[k + 1].Target, t);
 
 
         }
@@ -450,10 +451,10 @@ namespace CloudDemo
         /// Smoothed interpolation from o to t: it eases in and out at the keyframes instead of
         /// moving at constant speed.
         /// </summary>
-        Vector3 ss(Vector3 o, Vector3 t, float f)
+        Vector3 SmoothStep(Vector3 o, Vector3 t, float f)
         {
             Vector3 cpy;
-            float q = fss(0, 1, f);
+            float q = SmoothStep(0, 1, f);
             cpy = (1 - q) * o + q * t;
             return cpy;
         }
@@ -462,7 +463,7 @@ namespace CloudDemo
         /// Smoothstep: the result is 0 below a, 1 at or above b, and 3x² - 2x³ in between.
         /// Examples: x = 0.5 gives 0.5, and x = 0.25 gives 0.15625.
         /// </summary>
-        float fss(float a, float b, float x)
+        float SmoothStep(float a, float b, float x)
         {
             if (x < a) return 0;
             if (x >= b) return 1;
@@ -615,10 +616,10 @@ namespace CloudDemo
         /// </summary>
         private void setupShader()
         {
-            shader = @"texture2D xTexture;int xState;sampler2D TextureSampler = sampler_state{  Texture=<xTexture>;  MinFilter=Anisotropic;  MagFilter=Anisotropic;  MipFilter=Anisotropic;  AddressU=wrap;  AddressV=wrap;};float xTime=0;float xOvercast=1.1;float move=3;struct VP{  float4 Position : POSITION;  float2 TextureCoords : TEXCOORD0;}; struct PF{  float4 Color : COLOR0;};float4 noise(float2 TextureCoords){  float4 perlin;  perlin=tex2D(TextureSampler, (TextureCoords)+xTime*move)/2;  perlin+=tex2D(TextureSampler,-(TextureCoords)*2+xTime*move)/4;  perlin+=tex2D(TextureSampler,(TextureCoords)*4+xTime*move)/8;  perlin+=tex2D(TextureSampler,(TextureCoords)*8+xTime*move)/16;  perlin+=tex2D(TextureSampler,(TextureCoords)*16+xTime*move)/32;  perlin+=tex2D(TextureSampler,(TextureCoords)*32+xTime*move)/32;  perlin.a=1;  perlin.g=perlin.b=perlin.r;  return perlin;}float4 snoise(float2 tC){  return 2*noise(tC)-1;}float4 fs(float2 tC,int miF,int maF){  float4 value=0;  for(int f=miF;f<maF;f*=2){    value+=snoise(tC*f)/f;    }  return value;}float4 tb(float2 tC,int miF,int maF){  float4 value=0;  for(int f=miF;f<maF;f*=2){    value+=abs(snoise(tC*f))/f;    }  return value;}VP PV(float4 inPos:POSITION,float2 intC: TEXCOORD){  VP Output = (VP) 0;  Output.Position=inPos;  Output.TextureCoords=intC;  return Output;}PF PP(VP PSIn){  PF Output = (PF)0;  if(xState==1)  {     float3 n;    n.x=0.2*(1-tb(PSIn.TextureCoords,1,5).r);    n.y=0.6*tb(PSIn.TextureCoords*2,1,5).r;    n.z=1-tb(PSIn.TextureCoords*1.3,1,5).r;    n=n/3+0.5;    Output.Color=float4(normalize(n),1);  }  if(xState==2)  {    Output.Color=fs(PSIn.TextureCoords,1,2);  }if(xState==3){Output.Color=(tb(PSIn.TextureCoords,1,2)+tb(PSIn.TextureCoords,1,8))/4+0.2;Output.Color.a=1;}  return Output;}technique PerlinNoise{  pass Pass0{    VertexShader = compile vs_1_1 PV();    PixelShader=compile ps_3_0 PP();  }}";
+            noiseShader = @"texture2D xTexture;int xState;sampler2D TextureSampler = sampler_state{  Texture=<xTexture>;  MinFilter=Anisotropic;  MagFilter=Anisotropic;  MipFilter=Anisotropic;  AddressU=wrap;  AddressV=wrap;};float xTime=0;float xOvercast=1.1;float move=3;struct VP{  float4 Position : POSITION;  float2 TextureCoords : TEXCOORD0;}; struct PF{  float4 Color : COLOR0;};float4 noise(float2 TextureCoords){  float4 perlin;  perlin=tex2D(TextureSampler, (TextureCoords)+xTime*move)/2;  perlin+=tex2D(TextureSampler,-(TextureCoords)*2+xTime*move)/4;  perlin+=tex2D(TextureSampler,(TextureCoords)*4+xTime*move)/8;  perlin+=tex2D(TextureSampler,(TextureCoords)*8+xTime*move)/16;  perlin+=tex2D(TextureSampler,(TextureCoords)*16+xTime*move)/32;  perlin+=tex2D(TextureSampler,(TextureCoords)*32+xTime*move)/32;  perlin.a=1;  perlin.g=perlin.b=perlin.r;  return perlin;}float4 snoise(float2 tC){  return 2*noise(tC)-1;}float4 fs(float2 tC,int miF,int maF){  float4 value=0;  for(int f=miF;f<maF;f*=2){    value+=snoise(tC*f)/f;    }  return value;}float4 tb(float2 tC,int miF,int maF){  float4 value=0;  for(int f=miF;f<maF;f*=2){    value+=abs(snoise(tC*f))/f;    }  return value;}VP PV(float4 inPos:POSITION,float2 intC: TEXCOORD){  VP Output = (VP) 0;  Output.Position=inPos;  Output.TextureCoords=intC;  return Output;}PF PP(VP PSIn){  PF Output = (PF)0;  if(xState==1)  {     float3 n;    n.x=0.2*(1-tb(PSIn.TextureCoords,1,5).r);    n.y=0.6*tb(PSIn.TextureCoords*2,1,5).r;    n.z=1-tb(PSIn.TextureCoords*1.3,1,5).r;    n=n/3+0.5;    Output.Color=float4(normalize(n),1);  }  if(xState==2)  {    Output.Color=fs(PSIn.TextureCoords,1,2);  }if(xState==3){Output.Color=(tb(PSIn.TextureCoords,1,2)+tb(PSIn.TextureCoords,1,8))/4+0.2;Output.Color.a=1;}  return Output;}technique PerlinNoise{  pass Pass0{    VertexShader = compile vs_1_1 PV();    PixelShader=compile ps_3_0 PP();  }}";
             // The noise shader sums six octaves of the static map at doubling frequencies. State 1
             // turns three turbulence sums into a normalised normal packed into 0..1 colour.
-            noiseFxComp = Effect.CompileEffectFromSource(shader, null, null, CompilerOptions.None, TargetPlatform.Windows);
+            noiseFxComp = Effect.CompileEffectFromSource(noiseShader, null, null, CompilerOptions.None, TargetPlatform.Windows);
             noiseFx = new Effect(this.GraphicsDevice, noiseFxComp.GetEffectCode(), CompilerOptions.None, null);
 
 
