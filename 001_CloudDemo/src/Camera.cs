@@ -17,8 +17,7 @@ namespace CloudDemo
         {
             get
             {
-                Matrix view = Matrix.CreateLookAt(vPosition, vTarget, UpVector);
-                return view;
+                return Matrix.CreateLookAt(vPosition, vTarget, UpVector);
             }
         }
 
@@ -27,11 +26,9 @@ namespace CloudDemo
             get
             {
                 // Read on every call so the projection follows window resizes.
-                float aspectRatio = (float)Game.Window.ClientBounds.Width / (float)Game.Window.ClientBounds.Height;
-                Matrix projection =
-                    Matrix.CreatePerspectiveFieldOfView(
+                float aspectRatio = (float)Game.Window.ClientBounds.Width / Game.Window.ClientBounds.Height;
+                return Matrix.CreatePerspectiveFieldOfView(
                         MathHelper.ToRadians(FieldOfView), aspectRatio, 1f, 10000f);
-                return projection;
             }
         }
 

@@ -453,10 +453,8 @@ namespace CloudDemo
         /// </summary>
         Vector3 SmoothStep(Vector3 o, Vector3 t, float f)
         {
-            Vector3 cpy;
             float q = SmoothStep(0, 1, f);
-            cpy = (1 - q) * o + q * t;
-            return cpy;
+            return (1 - q) * o + q * t;
         }
 
         /// <summary>

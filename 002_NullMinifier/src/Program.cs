@@ -134,9 +134,7 @@ namespace NullMinifier
 
             sb.AppendLine(";");
 
-            string sbStr = sb.ToString();
-
-            File.WriteAllText(outFile, sbStr);
+            File.WriteAllText(outFile, sb.ToString());
 
             return 0;
         }
