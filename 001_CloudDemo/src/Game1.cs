@@ -25,8 +25,8 @@ namespace CloudDemo
 
         SpriteBatch spriteBatch;
         /// <summary>
-        /// These match the fixed 1024x768 size of the pp and ppt post-processing targets created in
-        /// Initialize.
+        /// The back buffer size, which the pp and ppt post-processing targets created in Initialize
+        /// share.
         /// </summary>
         int xres = 1024;
         int yres = 768;
@@ -102,8 +102,8 @@ namespace CloudDemo
             waterTarget = new RenderTarget2D(graphics.GraphicsDevice, res, res, 1, graphics.GraphicsDevice.DisplayMode.Format);
             mountainTarget = new RenderTarget2D(graphics.GraphicsDevice, res, res, 1, graphics.GraphicsDevice.DisplayMode.Format);
             textureTarget = new RenderTarget2D(graphics.GraphicsDevice, res, res, 1, graphics.GraphicsDevice.DisplayMode.Format);
-            pp = new RenderTarget2D(graphics.GraphicsDevice, 1024, 768, 1, graphics.GraphicsDevice.DisplayMode.Format);
-            ppt = new RenderTarget2D(graphics.GraphicsDevice, 1024, 768, 1, graphics.GraphicsDevice.DisplayMode.Format);
+            pp = new RenderTarget2D(graphics.GraphicsDevice, xres, yres, 1, graphics.GraphicsDevice.DisplayMode.Format);
+            ppt = new RenderTarget2D(graphics.GraphicsDevice, xres, yres, 1, graphics.GraphicsDevice.DisplayMode.Format);
 
             // Each render target gets its own depth buffer of matching size and multisample
             // settings. Pairing a target with a depth buffer that differs in either is not
